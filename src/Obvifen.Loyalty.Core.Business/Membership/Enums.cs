@@ -1,0 +1,8 @@
+namespace Obvifen.Loyalty.Core.Business.Membership
+{
+   public enum PointServiceAvailabilityCode
+    {
+        Available,
+        Unavailable
+    }
+}

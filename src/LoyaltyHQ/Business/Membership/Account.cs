@@ -19,10 +19,8 @@ using Obvifen.MLM.Vault.Toolkit;
 using Obvifen.Loyalty.Core.Business.DomainObjects.ProgramConfiguration;
 using Obvifen.Loyalty.Core.Business.DomainObjects.PointService;
 using Obvifen.Loyalty.Core.Business.DomainObjects.PointAdminService;
-using Obvifen.Loyalty.Core.Business.DomainObjects.ProgramConfigurationService;
 using PointSvcDO = Obvifen.Loyalty.Core.Business.DomainObjects.PointService;
 using System.Web.UI;
-using Obvifen.Loyalty.Core.Business.DomainObjects.AccountService;
 
 
 #endregion
@@ -1415,7 +1413,7 @@ namespace Obvifen.Loyalty.Core.Business.Membership
             VaultException traceException = new VaultException(new Exception("GetAccountHistoryByAccountID Method Started, requestid:" + requestId ?? string.Empty), LogonUser, "Start: GetAccountHistoryByAccountID", true, false);
             try
             {
-                AccountHistories accountHistories = Factory.CurrentFactory.CreateAccountHistories();
+                AccountHistories accountHistories = (AccountHistories)Factory.CurrentFactory.CreateAccountHistories();
                 accountHistories.Filter.Add(AccountHistories.Filters.AccountID, accountID);
                 accountHistories.Filter.Add(AccountHistories.Filters.OnlyVerificationFl, false);
                 accountHistories.Load();

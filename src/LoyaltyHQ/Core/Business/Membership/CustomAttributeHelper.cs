@@ -6,11 +6,21 @@ using Obvifen.MLM.Vault.Core.Business.Membership;
 using System.Xml;
 using System.Web;
 using Obvifen.MLM.DataAccess;
+using Obvifen.MLM.Vault.Toolkit;
+using Obvifen.Loyalty.Core.Business.DomainObjects.ProgramConfiguration;
 
 namespace Obvifen.Loyalty.Core.Business.Membership
 {
     public class CustomAttributeHelper
     {
+        /// <summary>
+        /// Gets the stored procedure for getting the custom attributes of a user's program.
+        /// </summary>
+        private static string SP_GETCUSTOMATTRIBUTESBYUSERNAME
+        {
+            get { return "GetCustomAttributesByUserName"; }
+        }
+
         Account account;
         Obvifen.MLM.Vault.Core.Business.Membership.Customer customer;
         readonly Dictionary<string, string> newValues;
@@ -162,6 +172,40 @@ namespace Obvifen.Loyalty.Core.Business.Membership
             PropertyInfo pInfo = objType.GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
 
             pInfo.SetValue(obj, value, null);
+        }
+    
+        /// <summary>
+        /// Gets the custom attributes set up for the program of the user's account.
+        /// </summary>
+        /// <param name="userName">The user name of the customer</param>
+        public static List<CustomAttribute> GetCustomAttributeList(string userName)
+        {
+            string routine = "";
+            var customAttributes = new List<CustomAttribute>();
+
+            try
+            {
+                routine = "Adding parameters";
+                var parameters = new System.Collections.ArrayList();
+                parameters.Add(new SqlAccessor.Parameter("@UserName", SqlAccessor.DataTypes.String, SqlAccessor.ParamDirections.Input, userName, 50));
+
+                routine = "Retrieving custom attributes";
+                using (var reader = new SqlAccessor().RunSPReturnDataReader(SP_GETCUSTOMATTRIBUTESBYUSERNAME, ref parameters))
+                {
+                    while (reader.Read())
+                    {
+                        var customAttribute = new CustomAttribute();
+                        customAttribute.CustomAttributeName = SqlAccessor.GetStringValue(reader, "CustomAttributeName");
+                        customAttribute.IsClientInvoiceFilter = SqlAccessor.GetBoolValue(reader, "IsClientInvoiceFilter");
+                        customAttributes.Add(customAttribute);
+                    }
+                }
+            }
+            catch (Exception caught)
+            {
+                throw new VaultException(caught, userName, routine);
+            }
+            return customAttributes;
         }
     }
 }

@@ -1,4 +1,4 @@
--- Sample data: the ACME program with two accounts, their customers, points and gift codes, and the point bank ledger.
+-- Sample data: the ACME program with two accounts of two customers each, points and gift codes, and the point bank ledger.
 USE Vault;
 INSERT INTO Program VALUES ('ACME', 'urn:obvifen:program:acme');
 INSERT INTO ProgramInformation VALUES ('ACME', 'SourceApplication', 'LHQ-ACME'), ('', 'ASN_loyaltyexamplecom', 'ACMEANON');
@@ -11,11 +11,13 @@ INSERT INTO Customer (CustomerID, AccountID, FirstName, LastName, MI, UserName, 
   AuthorizedUserFl, Last4Identifier, Last4CreditCard) VALUES
   (1, 1, 'Jane', 'Doe', 'Q', 'jdoe', 'EXT-1001', 0, '2026-01-05', 0, '1234', '9876'),
   (2, 1, 'John', 'Adams', NULL, 'jadams', 'EXT-1002', 1, '2025-12-01', 1, NULL, NULL),
-  (3, 2, 'Bob', 'Smith', 'R', 'bsmith', 'EXT-2001', 0, NULL, 0, '5678', '4321');
+  (3, 2, 'Bob', 'Smith', 'R', 'bsmith', 'EXT-2001', 0, NULL, 0, '5678', '4321'),
+  (4, 2, 'Carol', 'Brown', NULL, 'cbrown', 'EXT-2002', 0, '2026-02-01', 0, NULL, NULL);
 INSERT INTO Address (CustomerID, Address1, Address2, City, StateProv, PostalCode, CountryCode, EmailAddress, PrimaryPhone) VALUES
   (1, '1 Main St', 'Apt 2', 'Springfield', 'IL', '62701', 'US', 'jane@example.com', '555-0100'),
   (2, '1 Main St', NULL, 'Springfield', 'IL', '62704', 'US', 'john@example.com', '555-0101'),
-  (3, '9 Oak Ave', NULL, 'Portland', 'OR', '97201', 'US', 'bob@example.com', '555-0102');
+  (3, '9 Oak Ave', NULL, 'Portland', 'OR', '97201', 'US', 'bob@example.com', '555-0102'),
+  (4, '9 Oak Ave', NULL, 'Portland', 'OR', '97205', 'US', 'carol@example.com', '555-0103');
 INSERT INTO SegmentValue VALUES (1, 'PROGRAM', 'ACME', 'Acme Rewards', 0), (2, 'GROUP', 'GOLD', 'Gold members', 1),
   (3, 'PROMO', 'HOLIDAY', 'Holiday gift', 0), (4, 'PRODUCT', 'LHQCARD', 'LoyaltyHQ card', 0), (5, 'GROUP', 'SILVER', 'Silver members', 1);
 INSERT INTO AccountSegmentValue VALUES (1, 1, '100200300', 1), (1, 2, NULL, 1), (1, 5, NULL, 0), (2, 1, '100200400', 1);
@@ -37,7 +39,8 @@ USE LoyaltyHQ;
 INSERT INTO GiftCode (GiftCode, Token, ProgramUrn, CustomerID, AccountID, PromoSegmentValueID, InternalTestingOnlyFl) VALUES
   ('GIFT-ACME-1', '6f1c2d3e-0000-4000-8000-000000000001', 'urn:obvifen:program:acme', 1, 1, 3, 0),
   ('GIFT-ACME-2', '6f1c2d3e-0000-4000-8000-000000000002', 'urn:obvifen:program:acme', 2, 1, 3, 0),
-  ('GIFT-ACME-3', '6f1c2d3e-0000-4000-8000-000000000003', 'urn:obvifen:program:acme', 3, 2, 0, 1);
+  ('GIFT-ACME-3', '6f1c2d3e-0000-4000-8000-000000000003', 'urn:obvifen:program:acme', 3, 2, 0, 1),
+  ('GIFT-ACME-4', '6f1c2d3e-0000-4000-8000-000000000004', 'urn:obvifen:program:acme', 4, 2, 3, 0);
 
 USE PointBank;
 INSERT INTO LedgerAccount (AccountNumber, FirstName, LastName) VALUES ('PB-1001', 'Jane', 'Doe'), ('PB-1002', 'Jane', 'Doe');

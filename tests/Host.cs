@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Web;
 using System.Web.SessionState;
@@ -24,6 +25,9 @@ namespace Loyalty.Tests
         protected static void UseHost(string host)
         {
             VB.Factory.CurrentFactory = new Factory();
+            // the application paths that ASP.NET gives a site, without which System.Web cannot read configuration
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
             var context = new HttpContext(new HttpRequest("", "http://" + host + "/default.aspx", ""), new HttpResponse(TextWriter.Null));
             SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("test",
                 new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies,

@@ -18,6 +18,11 @@ namespace Obvifen.Loyalty.Core.Business.DomainObjects.PointAdminService
     /// </summary>
     public class PointAdminServiceClient : ClientBase<IPointAdminService>, IPointAdminService
     {
+        public PointAdminServiceClient()
+            : base(new BasicHttpBinding(), ClientEndpoints.Address(typeof(IPointAdminService)))
+        {
+        }
+
         public DemographicAccountInformation ChangeAccount(DemographicAccountInformation accountInformation)
         {
             return Channel.ChangeAccount(accountInformation);

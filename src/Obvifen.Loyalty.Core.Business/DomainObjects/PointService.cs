@@ -20,6 +20,11 @@ namespace Obvifen.Loyalty.Core.Business.DomainObjects.PointService
     /// </summary>
     public class PointServiceClient : ClientBase<IPointService>, IPointService
     {
+        public PointServiceClient()
+            : base(new BasicHttpBinding(), ClientEndpoints.Address(typeof(IPointService)))
+        {
+        }
+
         public Balance GetBalance(string accountNumber)
         {
             return Channel.GetBalance(accountNumber);

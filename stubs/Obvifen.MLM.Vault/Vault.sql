@@ -69,8 +69,8 @@ CREATE PROCEDURE SaveCustomer(IN CustomerID INT, IN FirstName VARCHAR(50), IN La
   UPDATE Customer c SET c.FirstName = FirstName, c.LastName = LastName, c.MI = MI WHERE c.CustomerID = CustomerID//
 
 CREATE PROCEDURE ProcessLoginAttempt(IN CustomerID INT, IN SuccessFl BOOLEAN)
-  UPDATE Customer c SET c.FailedLoginCount = IF(SuccessFl, 0, c.FailedLoginCount + 1),
-    c.SuspendedFl = c.SuspendedFl OR (NOT SuccessFl AND c.FailedLoginCount + 1 >= 3)
+  UPDATE Customer c SET c.SuspendedFl = c.SuspendedFl OR (NOT SuccessFl AND c.FailedLoginCount + 1 >= 3),
+    c.FailedLoginCount = IF(SuccessFl, 0, c.FailedLoginCount + 1)
   WHERE c.CustomerID = CustomerID//
 
 CREATE PROCEDURE SetLogonDate(IN CustomerID INT, IN LogonDate DATETIME)

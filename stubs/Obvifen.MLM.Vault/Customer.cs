@@ -39,8 +39,6 @@ namespace Obvifen.MLM.Vault.Core.Business.Membership
             set { userName = value; }
         }
 
-        public bool SuspendedFlag { get { return suspendedFlag; } }
-
         public bool IsLoggedIn { get { return isLoggedIn; } }
 
         public bool IsFirstLogin { get { return isFirstLogin; } }

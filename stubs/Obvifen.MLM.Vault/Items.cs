@@ -41,15 +41,12 @@ namespace Obvifen.MLM.Vault.Core.Business.Membership
         private int segmentValueId;
         private string segmentCode = string.Empty;
         private string code = string.Empty;
-        private string description = string.Empty;
 
         public int SegmentValueId { get { return segmentValueId; } }
 
         public string SegmentCode { get { return segmentCode; } }
 
         public string Code { get { return code; } }
-
-        public string Description { get { return description; } }
 
         public virtual void SetValues(DataRowView row)
         {
@@ -66,7 +63,6 @@ namespace Obvifen.MLM.Vault.Core.Business.Membership
             segmentValueId = SqlAccessor.ToInt(field("SegmentValueID"));
             segmentCode = SqlAccessor.ToStr(field("SegmentCode"));
             code = SqlAccessor.ToStr(field("Code"));
-            description = SqlAccessor.ToStr(field("Description"));
         }
     }
 
@@ -92,7 +88,6 @@ namespace Obvifen.MLM.Vault.Core.Business.Membership
         internal AccountHistory(SqlDataReader reader)
         {
             accountHistoryId = SqlAccessor.GetIntValue(reader, "AccountHistoryID");
-            accountId = SqlAccessor.GetIntValue(reader, "AccountID");
             customerId = SqlAccessor.GetIntValue(reader, "CustomerID");
             verificationFl = SqlAccessor.GetBoolValue(reader, "VerificationFl");
             historyText = SqlAccessor.GetStringValue(reader, "HistoryText");
@@ -139,28 +134,18 @@ namespace Obvifen.MLM.Vault.Core.Business.Membership
 
     public class GiftCode : VaultObjectBase
     {
-        private int giftCodeId;
         private string code = string.Empty;
         private int customerId;
-        private int accountId;
         private int promoSegmentValueId;
-
-        public int GiftCodeId { get { return giftCodeId; } }
 
         public string Code { get { return code; } }
 
         public int CustomerId { get { return customerId; } }
 
-        public int AccountId { get { return accountId; } }
-
-        public int PromoSegmentValueId { get { return promoSegmentValueId; } }
-
         public virtual void SetValues(SqlDataReader reader)
         {
-            giftCodeId = SqlAccessor.GetIntValue(reader, "GiftCodeID");
             code = SqlAccessor.GetStringValue(reader, "GiftCode");
             customerId = SqlAccessor.GetIntValue(reader, "CustomerID");
-            accountId = SqlAccessor.GetIntValue(reader, "AccountID");
             promoSegmentValueId = SqlAccessor.GetIntValue(reader, "PromoSegmentValueID");
         }
 

@@ -58,8 +58,6 @@ namespace Obvifen.MLM.Vault.Toolkit
     {
         public class Messages
         {
-            public const int NotFound = 1000;
-            public const int NoMatch = 1010;
         }
 
         protected int messageNumber;

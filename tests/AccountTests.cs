@@ -10,7 +10,7 @@ using VB = Obvifen.MLM.Vault.Core.Business.Membership;
 namespace Loyalty.Tests
 {
     /// <summary>
-    /// Jobs 2, 4-9 and 11: the account on the database.
+    /// The account: loading, points, customers, segment values, redemption vehicles, activation, custom attributes and logins.
     /// </summary>
     public class AccountTests : Host
     {
@@ -54,7 +54,7 @@ namespace Loyalty.Tests
             Assert.Equal(40m, account.ExpiredDec31);
 
             account.LoadPointsByPointType(1);
-            Assert.Equal((5000m, 50m, 0m), (account.EarnedPoints, account.AdjustedPoints, account.TransferedPoints));
+            Assert.Equal((5000m, 50m, 100m), (account.EarnedPoints, account.AdjustedPoints, account.TransferedPoints));
             account.LoadPointsByPointType(2);
             Assert.Equal((800m, 40m), (account.EarnedPoints, account.ExpiredDec31));
 

@@ -6,7 +6,7 @@ using VB = Obvifen.MLM.Vault.Core.Business.Membership;
 namespace Loyalty.Tests
 {
     /// <summary>
-    /// Jobs 1 and 12-17: factory, customers, histories and gift codes.
+    /// The factory, customers, single sign-on, account histories and gift codes.
     /// </summary>
     public class CustomerTests : Host
     {

@@ -7,7 +7,7 @@ using VB = Obvifen.MLM.Vault.Core.Business.Membership;
 namespace Loyalty.Tests
 {
     /// <summary>
-    /// Jobs 3, 7 and 10: the point bank's services.
+    /// The point bank's services: point balances and the demographic update.
     /// </summary>
     public class PointBankTests : Host
     {

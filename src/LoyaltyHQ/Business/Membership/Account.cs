@@ -876,7 +876,7 @@ namespace Obvifen.Loyalty.Core.Business.Membership
                             case "Committed":
                                 committedPoints = Points;
                                 break;
-                            case "Transfered":
+                            case "Transferred":
                                 transferedPoints = Points;
                                 break;
                             case "ExpiredDEC31":

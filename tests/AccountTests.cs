@@ -35,6 +35,9 @@ namespace Loyalty.Tests
         {
             Account account = LoadAccount(999);
             Assert.Equal("Business.Membership.Account.Load.AccountNotFoundForAccountId", account.MessageCode);
+            account = (Account)VB.Factory.CurrentFactory.CreateAccount();
+            account.Load(999);
+            Assert.Equal("Business.Membership.Account.Load.AccountNotFoundForAccountId", account.MessageCode);
         }
 
         [Fact]
@@ -48,6 +51,7 @@ namespace Loyalty.Tests
         [Fact]
         public void PointsFromTheDatabase()
         {
+            Assert.Equal(40m, LoadAccount(1).ExpiredDec31);
             Account account = LoadAccount(1);
             account.LoadPointsOld();
             Assert.Equal((5800m, 1200m, 300m, 100m, 250m), (account.EarnedPoints, account.RedeemedPoints, account.ExpiredPoints, account.TransferedPoints, account.BonusPoints));

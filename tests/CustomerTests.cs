@@ -90,7 +90,7 @@ namespace Loyalty.Tests
             customers.Load();
             customers.AddSort(Customers.SortOptions.LastNameAsc);
             customers.Sort();
-            Assert.Equal(new[] { "Adams", "Brown", "Doe", "Smith" }, customers.ToList().Select(c => c.LastName));
+            Assert.Equal(new[] { "Adams", "Brown", "Clark", "Doe", "Smith" }, customers.ToList().Select(c => c.LastName));
 
             customers = (Customers)Vault.CreateCustomers();
             customers.Filter.Add(Customers.Filters.AccountId, 2);

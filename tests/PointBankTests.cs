@@ -55,6 +55,7 @@ namespace Loyalty.Tests
             Assert.Equal(string.Empty, account.UpdatePointBankDemographicInformation(new StringBuilder(), "request-1"));
             Assert.Equal(new[] { "PB-1001", "PB-1002" }, LoadAccount(1).PointBankAccounts.Cast<VB.PointBankAccount>().Select(p => p.AccountNumber));
 
+            Assert.Equal(string.Empty, LoadAccount(3).UpdatePointBankDemographicInformation(new StringBuilder(), "request-3"));
             Assert.Equal("Rewards Card:", LoadAccount(2).UpdatePointBankDemographicInformation(new StringBuilder(), "request-2"));
         }
     }

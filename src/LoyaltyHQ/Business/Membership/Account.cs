@@ -154,7 +154,7 @@ namespace Obvifen.Loyalty.Core.Business.Membership
             get
             {
                 if (!pointsLoaded)
-                    LoadPoints();
+                    LoadPointsOld();
 
                 return expiredDec31;
             }
@@ -442,10 +442,13 @@ namespace Obvifen.Loyalty.Core.Business.Membership
             {
                 base.Load(accountId);
 
-                SetProgramCd();
+                if (this.MessageCode != "Business.Membership.Account.Load.AccountNotFoundForAccountId")
+                {
+                    SetProgramCd();
 
-                LoadPointFactors();
-                LoadStatementCreditYTD();
+                    LoadPointFactors();
+                    LoadStatementCreditYTD();
+                }
             }
             catch (Exception e)
             {
@@ -1368,7 +1371,7 @@ namespace Obvifen.Loyalty.Core.Business.Membership
 
                 foreach (PointBankAccount pointBankAccount in PointBankAccounts)
                 {
-                    demographicAccountInfo.ExternalReferenceNumber = pointBankAccount.ClientProductID.ToString() + '-' + accountHistory.AccountHistoryId.ToString();
+                    demographicAccountInfo.ExternalReferenceNumber = pointBankAccount.ClientProductID.ToString() + (accountHistory == null ? string.Empty : '-' + accountHistory.AccountHistoryId.ToString());
 
                     demographicAccountInfo.AccountNumber = pointBankAccount.AccountNumber;
                     using (PointAdminServiceClient client = new PointAdminServiceClient())

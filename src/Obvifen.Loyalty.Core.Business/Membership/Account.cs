@@ -545,11 +545,11 @@ namespace Obvifen.Loyalty.Core.Business.Membership
                 if (this.pointBankAccounts.Count > 1)
                 {
                     errorRef = "Loading primary PointBank account";
-                    PointBankAccounts primarpointBankAccounts = this.pointBankAccounts.GetPointBankAccountsByPrimaryFl(true);
-                    if (primarpointBankAccounts.Count != 1)
+                    PointBankAccounts primaryPointBankAccounts = this.pointBankAccounts.GetPointBankAccountsByPrimaryFl(true);
+                    if (primaryPointBankAccounts.Count != 1)
                         return;
 
-                    accountNumber = primarpointBankAccounts[0].AccountNumber;
+                    accountNumber = primaryPointBankAccounts[0].AccountNumber;
                 }
                 else
                 {

@@ -147,7 +147,7 @@ namespace Obvifen.Loyalty.Core.Business.Membership
             return accessHistoryID; // Return the new access history id
         }
 
-        public bool Exists(string externalAccount, string programId)
+        public bool Exists(string externalAccount, string programUrn)
         {
             bool isEligible = false;
             //  Set up our filter parameters and send to the database.
@@ -155,7 +155,7 @@ namespace Obvifen.Loyalty.Core.Business.Membership
 
             ArrayList parameters = new ArrayList();
             parameters.Add(new SqlAccessor.Parameter("@ExternalAccount", SqlAccessor.DataTypes.String, SqlAccessor.ParamDirections.Input, externalAccount, 24));
-            parameters.Add(new SqlAccessor.Parameter("@ProgramUrn", SqlAccessor.DataTypes.String, SqlAccessor.ParamDirections.Input, programId, 50));
+            parameters.Add(new SqlAccessor.Parameter("@ProgramUrn", SqlAccessor.DataTypes.String, SqlAccessor.ParamDirections.Input, programUrn, 50));
             parameters.Add(new SqlAccessor.Parameter("@IsEligible", SqlAccessor.DataTypes.Bit, SqlAccessor.ParamDirections.Output, isEligible, 1));
 
             using (SqlDataReader reader = sqlClient.RunSPReturnDataReader(SP_GETGIFTCODEBYEXTERNALACCOUNTPROGRAM, ref parameters))

@@ -1303,7 +1303,7 @@ namespace Obvifen.Loyalty.Core.Business.Membership
                     }
                     if (CustomAttributesList.ContainsKey(customAttribute))
                     {
-                        attributeValue = CustomAttributesList[customAttribute].ToString();
+                        attributeValue = CustomAttributesList[customAttribute];
                     }
                     if (accountNumber != string.Empty)
                     {
@@ -1426,7 +1426,7 @@ namespace Obvifen.Loyalty.Core.Business.Membership
                     {
                         accountHistories.AddSort(AccountHistories.SortOptions.AccountHistoryID);
                         accountHistories.Sort();
-                        accountHistory = accountHistories[0] as AccountHistory;
+                        accountHistory = accountHistories[0];
                     }
                 }
             }

@@ -21,7 +21,7 @@ namespace Obvifen.Loyalty.Core.Business.Membership
         /// <param name="programSegmentCd">The segment value code indentifying the promotion</param>
         public virtual void LoadAllByProgram(bool followUpOnly, string programSegmentCd)
         {
-            var reader = default(SqlDataReader);
+            SqlDataReader reader = null;
             var routine = "";
 
             try
@@ -54,7 +54,7 @@ namespace Obvifen.Loyalty.Core.Business.Membership
                     return;
                 }
 
-                routine = $"Checking the item count of the collection to determine if the collection is loaded.";
+                routine = "Checking the item count of the collection to determine if the collection is loaded.";
                 if (List.Count == 0)
                 {
                     //  this message is set and changed to for us to know that there was no error,
